@@ -116,6 +116,8 @@ namespace TORDEREL {
 			mnd.MenuItems.Add( mid[1]);
 			mid[2]=new MenuItem( "Open with Windows Explorer", new EventHandler(pcc) );
 			mnd.MenuItems.Add( mid[2]);
+			mid[3]=new MenuItem( "Properties", new EventHandler(obc) );
+			mnd.MenuItems.Add( mid[3]);
 			listView1=new ListVieA();
 			listBox2=new ListBox();
 			fileSystemWatcher1 = new System.IO.FileSystemWatcher();
@@ -161,6 +163,7 @@ namespace TORDEREL {
 			// trigger a refresh.
 			fileSystemWatcher1.NotifyFilter=System.IO.NotifyFilters.FileName | System.IO.NotifyFilters.DirectoryName;
 			acp="";
+			lfd=System.Text.Encoding.ASCII.GetString(alf);
 		}
 		private void mac(object sender, System.EventArgs e) {
 			if(listView1.SelectedIndices.Count>0) {
@@ -447,7 +450,7 @@ namespace TORDEREL {
 			if(bia!=""){
 				aca=gkv(bia, 16777215, "\nBackground Color=", 16);
 				acb=gkv(bia, 0, "\nText Color=", 16);
-				aif=gks(bia, "\nImage File=", Path.GetDirectoryName(Application.ExecutablePath)+"\\default.png");
+				aif=gks(bia, "\nImage File=", Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "default.png"));
 				siw=(sbyte)gkv(bia, 1, "\nEnable Image=", 10);
 				ais=(sbyte)gkv(bia, 2, "\nIcon Size=", 10);
 				aso=(sbyte)gkv(bia, 1, "\nSort=", 10);
@@ -462,7 +465,7 @@ namespace TORDEREL {
 				asa=1;
 				ais=2;
 				aso=1;
-				aif=Path.GetDirectoryName(Application.ExecutablePath)+"\\default.png";
+				aif=Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "default.png");
 			};
 			// OLE colours are laid out as 0x00BBGGRR. The default 16777215 (0xFFFFFF) is white and
 			// 0 is black.
@@ -475,7 +478,7 @@ namespace TORDEREL {
 				}catch{
 				}
 			}else{
-				aim=Image.FromFile(Path.GetDirectoryName(Application.ExecutablePath)+"\\default.png");
+				aim=Image.FromFile(Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "default.png"));
 			}
 			if(atw==1 & siw==1 & aim!=null){	// set as background image when tiled is to be applied..
 				listView1.BackgroundImage=aim;
