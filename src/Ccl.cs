@@ -1,0 +1,4 @@
+namespace TORDEREL {
+	public class Ccl {
+	}
+}
