@@ -29,6 +29,7 @@ namespace TORDEREL {
 			tabControl1=new TabControl();
 			mainMenu1.MenuItems.Add(new MenuItem("Settings", new MenuItem[]{aci, agi, ahi}));
 			Menu=mainMenu1;
+			// Mono sizes the hosted box by its text: a minimum width keeps room to type in it.
 			toolStripTextBox1.Control.MinimumSize=new Size(400, 0);
 			toolStripTextBox1.KeyDown+=new KeyEventHandler(toolStripTextBox1_KeyDown);
 			button1.Text="Go";
