@@ -88,7 +88,7 @@ namespace TORDEREL {
 		}
 		private void toolStripTextBox1_KeyDown(object sender, KeyEventArgs e) {
 			if(e.KeyCode==Keys.Return){
-				aca[tabControl1.SelectedIndex].gta(toolStripTextBox1.Text, 0, 1);
+				button1_Click(sender, e);
 			}
 		}
 		private void button1_Click(object sender, EventArgs e) {
