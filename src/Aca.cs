@@ -122,6 +122,9 @@ namespace TORDEREL {
 			listBox2=new ListBox();
 			fileSystemWatcher1 = new System.IO.FileSystemWatcher();
 			fileSystemWatcher2 = new System.IO.FileSystemWatcher();
+			// Watcher events are handed to the list's thread, as they rebuild the list.
+			fileSystemWatcher1.SynchronizingObject=listView1;
+			fileSystemWatcher2.SynchronizingObject=listView1;
 			listBox1=new ListBox();
 			toolBarButton1=new ToolStripButton();
 			toolBarButton2=new ToolStripButton();

@@ -59,7 +59,10 @@ public class Jobs {
 	static string[] texts(Aca a) => a.listView1.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray();
 
 	static void wait(Func<bool> ok) {
-		for (int i = 0; i < 100 && !ok(); i++) Thread.Sleep(100);
+		for (int i = 0; i < 100 && !ok(); i++) {
+			Thread.Sleep(100);
+			Application.DoEvents();
+		}
 	}
 
 	// A shortcut in the Shell Link binary format: header, LinkInfo with the local path, then
@@ -309,6 +312,8 @@ public class Jobs {
 	public void The_list_refreshes_when_a_file_appears_or_the_folder_is_renamed() {
 		string d = dir("shown");
 		string s = Path.Combine(d, "shown");
+		// A control used from the watcher's own thread then throws, as under a debugger.
+		Control.CheckForIllegalCrossThreadCalls = true;
 		using (var f = open(s)) {
 			Aca a = f.aca[0];
 			File.WriteAllText(Path.Combine(s, "new.txt"), "");
