@@ -642,8 +642,9 @@ namespace TORDEREL {
 						eba();
 						fileSystemWatcher1.Path=dta;
 						// The second watcher sits on the parent folder so that deleting or
-						// renaming the shown folder itself is noticed.
-						fileSystemWatcher2.Path=Directory.GetParent(dta).FullName;
+						// renaming the shown folder itself is noticed. A root has no parent, so
+						// it then sits on the root itself.
+						fileSystemWatcher2.Path=(Directory.GetParent(dta)??new DirectoryInfo(dta)).FullName;
 						acp=dta;
 					}
 				}
@@ -670,7 +671,7 @@ namespace TORDEREL {
 			acp=dta;
 			if(Directory.Exists(dta)){
 				fileSystemWatcher1.Path=dta;
-				fileSystemWatcher2.Path=Directory.GetParent(dta).FullName;
+				fileSystemWatcher2.Path=(Directory.GetParent(dta)??new DirectoryInfo(dta)).FullName;
 				acp=dta;
 			}
 			if(Directory.Exists(fileSystemWatcher1.Path)){

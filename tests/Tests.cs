@@ -137,6 +137,9 @@ public class Jobs {
 			raise(f.button1, "OnClick", EventArgs.Empty);
 			Assert.Equal(d, f.aca[0].acp);
 			Assert.Equal(new[] { "sub" }, texts(f.aca[0]));
+			f.toolStripTextBox1.Text = Path.GetPathRoot(d);
+			raise(f.button1, "OnClick", EventArgs.Empty);
+			Assert.Equal(Path.GetPathRoot(d), f.aca[0].acp);
 		}
 	}
 
