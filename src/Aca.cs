@@ -939,7 +939,11 @@ namespace TORDEREL {
 				if(Path.GetExtension(aav[ded])!=".lnk" & fm1.maw==0){
 					return;
 				}
-				FileSystem.DeleteFile(aav[ded], UIOption.OnlyErrorDialogs, RecycleOption.SendToRecycleBin);
+				if(Directory.Exists(aav[ded])){
+					FileSystem.DeleteDirectory(aav[ded], UIOption.OnlyErrorDialogs, RecycleOption.SendToRecycleBin);
+				}else{
+					FileSystem.DeleteFile(aav[ded], UIOption.OnlyErrorDialogs, RecycleOption.SendToRecycleBin);
+				}
 			}
 		}
 		private void listView1_KeyUp(object sender, System.Windows.Forms.KeyEventArgs e) {

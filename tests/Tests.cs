@@ -296,7 +296,7 @@ public class Jobs {
 	}
 
 	[Fact]
-	public void Delete_sends_a_shortcut_away_and_leaves_a_plain_file() {
+	public void Delete_sends_a_shortcut_away_and_a_folder_only_when_maw_allows() {
 		string d = dir("sub");
 		File.WriteAllText(Path.Combine(d, "keep.txt"), "");
 		lnk(Path.Combine(d, "s.lnk"), Path.Combine(d, "sub"));
@@ -308,6 +308,10 @@ public class Jobs {
 			select(a, "s");
 			key(a, Keys.Delete);
 			Assert.False(File.Exists(Path.Combine(d, "s.lnk")));
+			f.maw = 1;
+			select(a, "sub");
+			key(a, Keys.Delete);
+			Assert.False(Directory.Exists(Path.Combine(d, "sub")));
 		}
 	}
 
