@@ -595,7 +595,15 @@ namespace TORDEREL {
 						break;
 					}
 					ail.ColorDepth=ColorDepth.Depth32Bit;
-					aav=Directory.GetFileSystemEntries(dta, "*");
+					try{
+						aav=Directory.GetFileSystemEntries(dta, "*");
+					}catch(UnauthorizedAccessException bex){
+						// A folder that may not be read is shown empty, with the reason in label1.
+						aav=new string[0];
+						label1.Visible=true;
+						label1.Text=bex.Message;
+						label1.BringToFront();
+					}
 					ListViewItem[] bca=new ListViewItem[aav.Length];
 					int aaa;
 					aaa=0;
