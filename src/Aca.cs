@@ -88,6 +88,7 @@ namespace TORDEREL {
 		public int ssy;
 		
 		[DllImport("mdf.dll")] public static extern sbyte gka();
+		[DllImport("gdi32.dll")] private static extern bool DeleteObject(IntPtr hObject);
 		
 		public Aca() {
 			ina();
@@ -699,6 +700,13 @@ namespace TORDEREL {
 						Bitmap itc=new Bitmap(aim, listView1.Size);
 						IntPtr acr=itc.GetHbitmap();
 						Image acs=Image.FromHbitmap(acr);
+						// acs holds its own copy, so the GDI bitmap and itc are freed here. Mono's
+						// gdi32 has no DeleteObject, and there the call is skipped.
+						try{
+							DeleteObject(acr);
+						}catch(EntryPointNotFoundException){
+						}
+						itc.Dispose();
 						listView1.BackgroundImage=acs;
 					}else{
 						listView1.BackgroundImage=null;
