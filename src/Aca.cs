@@ -433,7 +433,7 @@ namespace TORDEREL {
 				// A folder file whose text does not begin with the ake header counts as not
 				// applying folder settings. It then falls back to default.ini next to the
 				// executable.
-				if(bia.Substring(0,ake.Length)!=ake){
+				if(!bia.StartsWith(ake, StringComparison.Ordinal)){
 					bdv=0;
 				}
 			}else{
@@ -480,6 +480,7 @@ namespace TORDEREL {
 				try{
 					aim=Image.FromFile(aif);
 				}catch{
+					aim=Image.FromFile(Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "default.png"));
 				}
 			}else{
 				aim=Image.FromFile(Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "default.png"));
