@@ -622,7 +622,7 @@ namespace TORDEREL {
 								tic=Icon.ExtractAssociatedIcon(aav[aaa]);
 							}else{
 								if(Directory.Exists(aav[aaa])){
-									bca[aaa].Text=Path.GetFileNameWithoutExtension(aav[aaa]);
+									bca[aaa].Text=Path.GetFileName(aav[aaa]);
 								}
 								// Folders all share the fdi.ico icon from the executable's folder.
 								tic=Icon.ExtractAssociatedIcon(Path.GetDirectoryName(Application.ExecutablePath)+"\\fdi.ico");
@@ -677,7 +677,7 @@ namespace TORDEREL {
 				}
 				eba();
 			}
-			listView1.Parent.Text=Path.GetFileNameWithoutExtension(dta);
+			listView1.Parent.Text=Path.GetFileName(dta);
 			acp=dta;
 			if(Directory.Exists(dta)){
 				fileSystemWatcher1.Path=dta;
