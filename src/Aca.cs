@@ -183,9 +183,9 @@ namespace TORDEREL {
 			System.Diagnostics.Process abb=new System.Diagnostics.Process();
 			if(listView1.SelectedIndices.Count>0){
 				// A new window is a new process of this program, with the target path passed as
-				// its argument.
+				// its argument, in quotes so that a path with spaces stays one argument.
 				abb.StartInfo.FileName = Path.GetDirectoryName(Application.ExecutablePath)+"\\LANNEVEL Mini Desktop.exe";
-				abb.StartInfo.Arguments=aav[listView1.SelectedIndices[0]];
+				abb.StartInfo.Arguments="\""+aav[listView1.SelectedIndices[0]]+"\"";
 				abb.Start();
 			}
 		}
@@ -222,7 +222,9 @@ namespace TORDEREL {
 		private void pbc(object sender, System.EventArgs e) {
 			System.Diagnostics.Process abb=new System.Diagnostics.Process();
 			abb.StartInfo.FileName = Path.GetDirectoryName(Application.ExecutablePath)+"\\LANNEVEL Mini Desktop.exe";
-			abb.StartInfo.Arguments=acp;
+			// In quotes as in mcc, with a backslash before the closing quote doubled so that it
+			// does not escape the quote.
+			abb.StartInfo.Arguments="\""+acp+(acp.EndsWith("\\") ? "\\" : "")+"\"";
 			abb.Start();
 		}
 		private void pcc(object sender, System.EventArgs e) {
