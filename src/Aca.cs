@@ -239,8 +239,8 @@ namespace TORDEREL {
 			Point abb=new Point(e.X, e.Y);
 			if( e.Button == MouseButtons.Right ) {
 				if(listView1.GetItemAt(e.X, e.Y)!=null) {
-					sbyte bc230 = bn160(aav[listView1.SelectedIndices[0]]);
-					if(bc230==0){
+					sbyte knd = bn160(aav[listView1.SelectedIndices[0]]);
+					if(knd==0){
 						if(bn170(aav[listView1.SelectedIndices[0]])==1){
 							mna.MenuItems[4].Visible=true;
 						} else {
@@ -248,7 +248,7 @@ namespace TORDEREL {
 						}
 						mna.Show(listView1, abb );
 					}
-					if(bc230==1){
+					if(knd==1){
 						if(bn170(aav[listView1.SelectedIndices[0]])==1){
 							mnb.MenuItems[1].Visible=true;
 						} else {
@@ -256,7 +256,7 @@ namespace TORDEREL {
 						}
 						mnb.Show(listView1, abb );
 					};
-					if(bc230==2) {
+					if(knd==2) {
 						mnc.Show(listView1, abb );
 					};
 				} else {
@@ -282,25 +282,25 @@ namespace TORDEREL {
 		/// is chosen from this result.
 		/// </summary>
 		private sbyte bn160(String afl){
-			Shell32.Folder bc370;
-			Shell32.FolderItem bc380;
-			string bc390;
+			Shell32.Folder alo;
+			Shell32.FolderItem alt;
+			string atg;
 			string bc400;
 			string bc410;
-			Shell32.ShellLinkObject bc420;
-			Shell32.Shell bc430=new Shell32.ShellClass();
-			bc390=afl;
+			Shell32.ShellLinkObject alu;
+			Shell32.Shell als=new Shell32.ShellClass();
+			atg=afl;
 			bc400=System.IO.Path.GetDirectoryName(afl);
-			while(File.Exists(bc390)|Directory.Exists(bc390)) {
-				bc370=bc430.NameSpace(Directory.GetParent(bc390).FullName);
-				bc380=bc370.ParseName(Path.GetFileName(bc390));
-				if(bc380.IsLink){
-					bc420= (Shell32.ShellLinkObject)bc380.GetLink;
-					bc390=bc420.Path;
-					bc410=bc420.Arguments;
-					bc400=bc420.WorkingDirectory;
+			while(File.Exists(atg)|Directory.Exists(atg)) {
+				alo=als.NameSpace(Directory.GetParent(atg).FullName);
+				alt=alo.ParseName(Path.GetFileName(atg));
+				if(alt.IsLink){
+					alu= (Shell32.ShellLinkObject)alt.GetLink;
+					atg=alu.Path;
+					bc410=alu.Arguments;
+					bc400=alu.WorkingDirectory;
 				}else{
-					if(bc380.IsFolder){
+					if(alt.IsFolder){
 						return 0;
 					}else{
 						return 1;
@@ -326,73 +326,73 @@ namespace TORDEREL {
 			Shell32.Shell als=new Shell32.ShellClass();
 			Shell32.Folder alo;
 			Shell32.FolderItem alt;
-			string bc450;
-			string bc460;
-			string bc470;
-			bc460=afl;
-			bc450="";
-			bc470=System.IO.Path.GetDirectoryName(afl);
+			string acm;
+			string atg;
+			string awd;
+			atg=afl;
+			acm="";
+			awd=System.IO.Path.GetDirectoryName(afl);
 			Shell32.ShellLinkObject alu;
-			while(File.Exists(bc460)|Directory.Exists(bc460)) {
-				alo=als.NameSpace(Directory.GetParent(bc460).FullName);
-				alt=alo.ParseName(Path.GetFileName(bc460));
+			while(File.Exists(atg)|Directory.Exists(atg)) {
+				alo=als.NameSpace(Directory.GetParent(atg).FullName);
+				alt=alo.ParseName(Path.GetFileName(atg));
 				if(alt.IsLink){
 					alu= (Shell32.ShellLinkObject)alt.GetLink;
-					bc460=alu.Path;
-					bc450=alu.Arguments;
-					bc470=alu.WorkingDirectory;
+					atg=alu.Path;
+					acm=alu.Arguments;
+					awd=alu.WorkingDirectory;
 				}else{
 					if(alt.IsFolder){
 						if(asw==1){
-							gta(bc460,0,1);
-							fm1.toolStripTextBox1.Text=bc460;
+							gta(atg,0,1);
+							fm1.toolStripTextBox1.Text=atg;
 						}else{
-							fm1.cn110(bc460);
+							fm1.cn110(atg);
 						}
 					}else{
-						lcc(bc460, bc450, bc470);
+						lcc(atg, acm, awd);
 					}
 					return;
 				}
 			}
-			MessageBox.Show("Target file or folder \n"+bc460+"\nnot found!", "LANNEVEL Mini Desktop", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+			MessageBox.Show("Target file or folder \n"+atg+"\nnot found!", "LANNEVEL Mini Desktop", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 		}
 		private void lcb(String afl){
 			Shell32.Shell als=new Shell32.ShellClass();
 			Shell32.Folder alo;
 			Shell32.FolderItem alt;
-			string bc480;
-			string bc490;
-			string bc500;
-			bc490=afl;
-			bc480="";
-			bc500=System.IO.Path.GetDirectoryName(afl);
+			string acm;
+			string atg;
+			string awd;
+			atg=afl;
+			acm="";
+			awd=System.IO.Path.GetDirectoryName(afl);
 			Shell32.ShellLinkObject alu;
-			while(File.Exists(bc490)|Directory.Exists(bc490)) {
-				alo=als.NameSpace(Directory.GetParent(bc490).FullName);
-				alt=alo.ParseName(Path.GetFileName(bc490));
+			while(File.Exists(atg)|Directory.Exists(atg)) {
+				alo=als.NameSpace(Directory.GetParent(atg).FullName);
+				alt=alo.ParseName(Path.GetFileName(atg));
 				if(alt.IsLink){
 					alu= (Shell32.ShellLinkObject)alt.GetLink;
-					bc490=alu.Path;
-					bc480=alu.Arguments;
-					bc500=alu.WorkingDirectory;
+					atg=alu.Path;
+					acm=alu.Arguments;
+					awd=alu.WorkingDirectory;
 				}else{
 					if(alt.IsFolder){
 						// Where the folder opens depends on gka: a result of 0 opens it in place,
 						// and anything else opens it through fm1.cn110.
 						if(gka()==0){
-							gta(bc490,0,1);
-							fm1.toolStripTextBox1.Text=bc490;
+							gta(atg,0,1);
+							fm1.toolStripTextBox1.Text=atg;
 						}else{
-							fm1.cn110(bc490);
+							fm1.cn110(atg);
 						}
 					}else{
-						lcc(bc490, bc480, bc500);
+						lcc(atg, acm, awd);
 					}
 					return;
 				}
 			}
-			MessageBox.Show("Target file or folder \n"+bc490+"\nnot found!", "LANNEVEL Mini Desktop", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+			MessageBox.Show("Target file or folder \n"+atg+"\nnot found!", "LANNEVEL Mini Desktop", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 		}
 		private void lcc(String atg, String acm, String awd){
 			System.Diagnostics.Process abb=new System.Diagnostics.Process();
