@@ -285,20 +285,15 @@ namespace TORDEREL {
 			Shell32.Folder alo;
 			Shell32.FolderItem alt;
 			string atg;
-			string bc400;
-			string bc410;
 			Shell32.ShellLinkObject alu;
 			Shell32.Shell als=new Shell32.ShellClass();
 			atg=afl;
-			bc400=System.IO.Path.GetDirectoryName(afl);
 			while(File.Exists(atg)|Directory.Exists(atg)) {
 				alo=als.NameSpace(Directory.GetParent(atg).FullName);
 				alt=alo.ParseName(Path.GetFileName(atg));
 				if(alt.IsLink){
 					alu= (Shell32.ShellLinkObject)alt.GetLink;
 					atg=alu.Path;
-					bc410=alu.Arguments;
-					bc400=alu.WorkingDirectory;
 				}else{
 					if(alt.IsFolder){
 						return 0;
@@ -314,8 +309,7 @@ namespace TORDEREL {
 		}
 		private void lca(System.Windows.Forms.MouseEventArgs e){
 			System.Windows.Forms.ListViewItem abb = listView1.GetItemAt(e.X, e.Y);
-			int bc440 = abb.Index;
-			lcb(aav[bc440]);
+			lcb(aav[abb.Index]);
 		}
 		/// <summary>
 		/// Resolves shortcuts the same way as bn160 and carries the last link's arguments and
@@ -508,8 +502,7 @@ namespace TORDEREL {
 		/// </summary>
 		private sbyte cn110(sbyte aav, sbyte abv){
 			sbyte bcb =0;
-			sbyte abc=abv;
-			switch(abc){
+			switch(abv){
 				case 1:
 					if ((1 & aav) == 1) {
 						bcb =1;
@@ -817,8 +810,7 @@ namespace TORDEREL {
 						}catch{
 							return dvl;
 						}
-						int bdi=System.Convert.ToInt32(bdg, abs);
-						return bdi;
+						return System.Convert.ToInt32(bdg, abs);
 					}else{
 						return dvl;
 					}
