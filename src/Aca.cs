@@ -149,14 +149,13 @@ namespace TORDEREL {
 			label1.Location=new Point(0,0);
 			label1.AutoSize=true;
 			label1.BackColor=System.Drawing.Color.White;
-			label1.Font=new Font("Microsoft Sans Serif", 9.75F, FontStyle.Bold, GraphicsUnit.Point, ((Byte)(0)));
+			label1.Font=new Font("Microsoft Sans Serif", 9.75F, FontStyle.Bold, GraphicsUnit.Point, 0);
 			listView1.BackgroundImageTiled=true;
 			listView1.BorderStyle=BorderStyle.None;
 			listView1.HideSelection=false;
 			listView1.Scrollable=true;
 			listView1.MultiSelect=false;
 			listView1.View=View.LargeIcon;
-			listView1.HideSelection=false;
 			listView1.MouseDoubleClick +=new MouseEventHandler(listView1_MouseDoubleClick);
 			listView1.MouseUp+=new MouseEventHandler(listView1_MouseUp);
 			listView1.MouseEnter+=new EventHandler(listView1_MouseEnter);
@@ -917,9 +916,9 @@ namespace TORDEREL {
 				int bec;
 				// The search runs from the current selection to the end, then wraps once from
 				// index 0. Setting bed to 2 ends the search after a match.
-				for(int bed=0; bed<=1;bed=(sbyte)(bed+1)){
+				for(int bed=0; bed<=1;bed=bed+1){
 					bec=0;
-					for(bdm=bdm; bdm<=listView1.Items.Count-1 & bec==0;bdm=bdm+1){
+					for(; bdm<=listView1.Items.Count-1 & bec==0;bdm=bdm+1){
 						if(listView1.Items[bdm].Text.Substring(0, min(ksa.Length, listView1.Items[bdm].Text.Length)).ToUpper()==ksa.Substring(0, min(ksa.Length, listView1.Items[bdm].Text.Length))){
 							listView1.Items[bdm].Selected=true;
 							listView1.EnsureVisible(listView1.SelectedIndices[0]);
@@ -934,13 +933,13 @@ namespace TORDEREL {
 				}
 			}
 			if(e.KeyCode==Keys.ControlKey){
-				akd=(sbyte)1;
+				akd=1;
 			}
 			if(e.KeyCode==Keys.Return && listView1.SelectedIndices.Count>0){
 				lcb(aav[listView1.SelectedIndices[0]]);
 			}
 			if(e.KeyCode==Keys.ShiftKey){
-				bkd=(sbyte)1;
+				bkd=1;
 				fm1.button1.Select();
 			}
 			if(e.KeyCode==Keys.Delete && listView1.SelectedIndices.Count>0){
@@ -959,10 +958,10 @@ namespace TORDEREL {
 		}
 		private void listView1_KeyUp(object sender, System.Windows.Forms.KeyEventArgs e) {
 			if(e.KeyCode==Keys.ControlKey){
-				akd=(sbyte)0;
+				akd=0;
 			}
 			if(e.KeyCode==Keys.ShiftKey){
-				bkd=(sbyte)0;
+				bkd=0;
 			}
 		}
 		private void fileSystemWatcher1_Created(object sender, System.IO.FileSystemEventArgs e) {
