@@ -419,11 +419,11 @@ namespace TORDEREL {
 		public sbyte an310(String cpt){
 			sbyte bdv;
 			string bia="";
-			string lnk=cpt+"\\"+bif;
+			string ini=cpt+"\\"+bif;
 			string acc = Path.GetDirectoryName(Application.ExecutablePath)+"\\default.ini";
 			bia="";
-			if(File.Exists(lnk)){
-				bia=File.ReadAllText(lnk);
+			if(File.Exists(ini)){
+				bia=File.ReadAllText(ini);
 				bdv=(sbyte)gkv(bia, 1, "\nApply Folder Settings=", 10);
 				// A folder file whose text does not begin with the ake header counts as not
 				// applying folder settings. It then falls back to default.ini next to the
