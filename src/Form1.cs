@@ -71,7 +71,7 @@ namespace TORDEREL {
 		}
 		public void pla() {
 			var sp = new System.Media.SoundPlayer();
-			sp.SoundLocation = Path.GetDirectoryName(Application.ExecutablePath) + @"\" + "bts.wav";
+			sp.SoundLocation = Path.GetDirectoryName(Application.ExecutablePath) + @"\bts.wav";
 			sp.Load();
 			sp.Play();
 			sp.Dispose();

@@ -12,7 +12,7 @@ namespace TORDEREL {
 			var sp = new System.Media.SoundPlayer();
 			// The executable's folder is used so the sound is found whatever the working
 			// directory.
-			sp.SoundLocation = Path.GetDirectoryName(Application.ExecutablePath) + @"\" + "bts.wav";
+			sp.SoundLocation = Path.GetDirectoryName(Application.ExecutablePath) + @"\bts.wav";
 			// Load throws if the file is missing, before the window opens.
 			sp.Load();
 			sp.Play();
